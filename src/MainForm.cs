@@ -1,7 +1,7 @@
+using System;
 using System.Drawing;
 using System.Windows.Forms;
 using ConnectorTool;
-using GUI_Lib;
 
 namespace VW1404C
 {
@@ -61,6 +61,48 @@ namespace VW1404C
         private delegate void DoDataDelegate(object par);
         public delegate void EnableLoad(bool en);
         #endregion
+
+        public SerialConnector m_Port = new SerialConnector();
+        public Netconnector E_Port = new Netconnector();
+        public bool Net_RS232;
+        public bool IsReconnect;
+        public bool DeviceOn;
+
+        public MainForm()
+        {
+            InitializeComponent();
+        }
+
+        private void ConnectButton_Click(object sender, EventArgs e)
+        {
+            using (ReConnectForm reConnect = new ReConnectForm())
+            {
+                reConnect.ShowDialog(this);
+            }
+            if (!DeviceOn)
+            {
+                StatusText.Text = "Not connected";
+            }
+            else if (Net_RS232)
+            {
+                StatusText.Text = "Ethernet connected";
+            }
+            else
+            {
+                StatusText.Text = "USB connected";
+            }
+        }
+
+        private void OpenImageButton_Click(object sender, EventArgs e)
+        {
+            using (OpenFileDialog openFile = new OpenFileDialog())
+            {
+                if (openFile.ShowDialog(this) == DialogResult.OK)
+                {
+                    new ImageForm(openFile.FileName).Show();
+                }
+            }
+        }
     }
 
     /// <summary>

@@ -50,7 +50,7 @@ namespace VW1404C
         byte[] m_IP = new byte[4];
         public bool DemoFlag = false;
         private bool RS232_Net = false;
-        private int connect_type;
+        private int connect_type = 1;
 
         private System.ComponentModel.IContainer components = null;
         private System.Windows.Forms.PictureBox Connect_Bn;
