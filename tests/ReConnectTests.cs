@@ -16,6 +16,15 @@ namespace VW1404C.Tests
         private readonly MainForm main = new MainForm();
 
         /// <summary>
+        /// Puts back the files as shipped, so no test reads what another saved.
+        /// </summary>
+        public ReConnectTests()
+        {
+            File.WriteAllText("connect_ip.txt", "127.0.0.1");
+            File.WriteAllText("Mac_address.txt", Environment.NewLine);
+        }
+
+        /// <summary>
         /// Opens the dialog owned by the main window, clicks the radio button named choice, types
         /// field's text and presses the check; returns the dialog.
         /// </summary>
@@ -62,7 +71,6 @@ namespace VW1404C.Tests
         [Fact]
         public void ScanWithoutSavedMacDoesNotConnect()
         {
-            File.WriteAllText("Mac_address.txt", Environment.NewLine);
             Assert.False(Connect("radioButton_DHCP", "IPAddress_Connect", "10.231.4.200").IsDisposed);
             Assert.False(main.DeviceOn);
         }
