@@ -120,7 +120,12 @@ namespace VW1404C
         
         public void LoadImage(string Filename)
         {
+            Image previous = image;
             image = Image.FromFile(Filename);
+            if (previous != null)
+            {
+                previous.Dispose();
+            }
             Text = Filename;
             Height = image.Height;
             Width = image.Width;
@@ -132,6 +137,18 @@ namespace VW1404C
         protected override void OnPaint(PaintEventArgs e)
         {
             e.Graphics.DrawImage(image, 0, 0, Width, Height);
+        }
+
+        /// <summary>
+        /// Releases the image, and with it the file, when the window closes.
+        /// </summary>
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && image != null)
+            {
+                image.Dispose();
+            }
+            base.Dispose(disposing);
         }
     }
 }

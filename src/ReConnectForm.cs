@@ -28,10 +28,11 @@ namespace VW1404C
         public int Device_MAC_Effective_Number;
         public string My_Target_MAC { get; set; }
         /// <summary>
-        /// Read when the form is built; its first line fills the address box, replacing the
-        /// designer default.
+        /// Read when the form is built; its first line, if any, fills the address box, replacing
+        /// the designer default.
         /// </summary>
-        private string[] connect_ip = System.IO.File.ReadAllLines("connect_ip.txt");
+        private string[] connect_ip = System.IO.File.Exists("connect_ip.txt")
+            ? System.IO.File.ReadAllLines("connect_ip.txt") : new string[0];
 
         public struct IP_Range
         {
@@ -71,7 +72,8 @@ namespace VW1404C
         public ReConnectForm()
         {
             InitializeComponent();
-            IPAddress_Connect.Text = connect_ip[0];
+            if (connect_ip.Length != 0)
+                IPAddress_Connect.Text = connect_ip[0];
         }
 
         private void ReConnectForm_Load(object sender, EventArgs e)
@@ -140,6 +142,7 @@ namespace VW1404C
                     // Milliseconds; ten silent addresses per thread take about half a second.
                     int Timeout = 50;
                     PingReply reply = p.Send(ip, Timeout, buf, opt);
+                    p.Dispose();
                     string macAddr = null;
 
                     temp = "";
@@ -272,31 +275,36 @@ namespace VW1404C
                     MAC_Address[4] = tempData[17];
                     MAC_Address[5] = tempData[18];
                     
-                    StreamWriter sw2 = new StreamWriter("Mac_address.txt");
-                    using (sw2)
+                    // Only a full reply replaces the saved MAC.
+                    if (size == 21)
                     {
-                        foreach (byte data in MAC_Address)
+                        StreamWriter sw2 = new StreamWriter("Mac_address.txt");
+                        using (sw2)
                         {
-                            int d = System.Convert.ToInt32(data);
-                            string ss;
-                            // Values below 10 print the same in decimal as in hex, so every byte
-                            // becomes two hex digits.
-                            if (d < 10)
+                            foreach (byte data in MAC_Address)
                             {
-                                ss = string.Format("{0:00}", d);
+                                int d = System.Convert.ToInt32(data);
+                                string ss;
+                                // Values below 10 print the same in decimal as in hex, so every
+                                // byte becomes two hex digits.
+                                if (d < 10)
+                                {
+                                    ss = string.Format("{0:00}", d);
+                                }
+                                else
+                                ss = string.Format("{0:X2}", d);
+                                sw2.Write(ss);
                             }
-                            else
-                            ss = string.Format("{0:X2}", d);
-                            sw2.Write(ss);
                         }
                     }
                 }
                 else  // net work IP auto connect
                 {
-                    // Needs a MAC saved by an earlier USB connect; an empty first line ends the
-                    // attempt.
-                    String[] test = System.IO.File.ReadAllLines(MAC_file);
-                    if (string.IsNullOrEmpty(test[0])) { return; }
+                    // Needs a MAC saved by an earlier USB connect; a missing or empty file or an
+                    // empty first line ends the attempt.
+                    String[] test = System.IO.File.Exists(MAC_file)
+                        ? System.IO.File.ReadAllLines(MAC_file) : new String[0];
+                    if (test.Length == 0 || string.IsNullOrEmpty(test[0])) { return; }
 
                     byte[] MSIP = new byte[4];
                     byte[] MEIP = new byte[4];

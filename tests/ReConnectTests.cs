@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Net.NetworkInformation;
 using System.Reflection;
 using System.Windows.Forms;
@@ -25,27 +26,48 @@ namespace VW1404C.Tests
         }
 
         /// <summary>
-        /// Opens the dialog owned by the main window, clicks the radio button named choice, types
-        /// field's text and presses the check; returns the dialog.
+        /// Opens the dialog owned by the main window, clicks the radio button named choice unless
+        /// it is null, types field's text and presses the check, pressing OK on each message box
+        /// it shows; returns the dialog.
         /// </summary>
         private ReConnectForm Connect(string choice, string field, string text)
         {
             ReConnectForm dialog = new ReConnectForm();
             main.Show();
             dialog.Show(main);
-            ((RadioButton)dialog.Controls[choice]).PerformClick();
+            if (choice != null)
+            {
+                ((RadioButton)dialog.Controls[choice]).PerformClick();
+            }
             dialog.Controls[field].Text = text;
-            typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance)
-                .Invoke(dialog.Controls["Connect_Bn"], new object[] { EventArgs.Empty });
+            using (Timer okPresser = new Timer { Interval = 100 })
+            {
+                okPresser.Tick += (sender, e) =>
+                {
+                    foreach (Form box in Application.OpenForms.Cast<Form>().Where(form => form.Modal).ToArray())
+                    {
+                        box.Close();
+                    }
+                };
+                okPresser.Start();
+                typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance)
+                    .Invoke(dialog.Controls["Connect_Bn"], new object[] { EventArgs.Empty });
+            }
             return dialog;
         }
 
         [Fact]
         public void UsbConnectSavesTheDeviceMac()
         {
+            // USB is the choice shown when the dialog opens.
+            Assert.True(Connect(null, "ComSel", "/dev/ttyUSB9").IsDisposed);
             Assert.True(Connect("RS232_Connect", "ComSel", "/dev/ttyUSB9").IsDisposed);
             Assert.True(main.DeviceOn);
             Assert.False(main.Net_RS232);
+            Assert.Equal("02140C0A0B07", File.ReadAllText("Mac_address.txt"));
+            // A new pseudo-terminal, which nothing answers, leaves the saved MAC as it was.
+            Assert.False(Connect(null, "ComSel", "/dev/ptmx").IsDisposed);
+            Assert.False(main.DeviceOn);
             Assert.Equal("02140C0A0B07", File.ReadAllText("Mac_address.txt"));
         }
 
@@ -71,6 +93,11 @@ namespace VW1404C.Tests
         [Fact]
         public void ScanWithoutSavedMacDoesNotConnect()
         {
+            Assert.False(Connect("radioButton_DHCP", "IPAddress_Connect", "10.231.4.200").IsDisposed);
+            Assert.False(main.DeviceOn);
+            // On a first run neither file exists yet.
+            File.Delete("connect_ip.txt");
+            File.Delete("Mac_address.txt");
             Assert.False(Connect("radioButton_DHCP", "IPAddress_Connect", "10.231.4.200").IsDisposed);
             Assert.False(main.DeviceOn);
         }
