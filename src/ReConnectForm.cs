@@ -302,9 +302,9 @@ namespace VW1404C
                 {
                     // Needs a MAC saved by an earlier USB connect; a missing or empty file or an
                     // empty first line ends the attempt.
-                    String[] test = System.IO.File.Exists(MAC_file)
+                    String[] Saved_MAC = System.IO.File.Exists(MAC_file)
                         ? System.IO.File.ReadAllLines(MAC_file) : new String[0];
-                    if (test.Length == 0 || string.IsNullOrEmpty(test[0])) { return; }
+                    if (Saved_MAC.Length == 0 || string.IsNullOrEmpty(Saved_MAC[0])) { return; }
 
                     byte[] MSIP = new byte[4];
                     byte[] MEIP = new byte[4];
@@ -388,7 +388,7 @@ namespace VW1404C
                     string[] split = Search_Result.Split(null);
                     
                     Search_Device_Total_num = split.Length;
-                    My_Target_MAC = test[0].ToUpper();
+                    My_Target_MAC = Saved_MAC[0].ToUpper();
                     
                     int My_Target_MAC_len = My_Target_MAC.Length;
                     // The inner increment plus the step of 2 advances three tokens per pass,
