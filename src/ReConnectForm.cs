@@ -80,7 +80,6 @@ namespace VW1404C
         {
             FormParent = (MainForm)Owner;
             ComSel.Items.AddRange(SerialPort.GetPortNames());
-            int n = ComSel.Items.Count;
             if (ComSel.Items.Count != 0)
             {
                 ComSel.SelectedIndex = 0;
@@ -137,8 +136,7 @@ namespace VW1404C
                     Ping p = new Ping();
                     PingOptions opt = new PingOptions();
                     opt.DontFragment = true;
-                    string data = "test";
-                    byte[] buf = Encoding.ASCII.GetBytes(data);
+                    byte[] buf = Encoding.ASCII.GetBytes("test");
                     // Milliseconds; ten silent addresses per thread take about half a second.
                     int Timeout = 50;
                     PingReply reply = p.Send(ip, Timeout, buf, opt);
@@ -178,19 +176,13 @@ namespace VW1404C
             /// The IPAddress is a 32-bit value
             int ipAddr = (int)IP.Address;
             long macAddr = 0;
-            int macAddrLen = 6;
             /// The length of MAC Address
-            bool retValue = false;
+            int macAddrLen = 6;
             // SendARP returns 0 on success; any other value resets the result to zero below.
             int resp = SendARP(ipAddr, 0, ref macAddr, ref macAddrLen);            
 
             if (resp != 0)
             {
-                retValue = true;
-            }
-            if (retValue)
-            {
-
                 macAddr = 0;  //return no MAC address found.    
             }
 
@@ -283,7 +275,7 @@ namespace VW1404C
                         {
                             foreach (byte data in MAC_Address)
                             {
-                                int d = System.Convert.ToInt32(data);
+                                int d = data;
                                 string ss;
                                 // Values below 10 print the same in decimal as in hex, so every
                                 // byte becomes two hex digits.
@@ -306,10 +298,8 @@ namespace VW1404C
                         ? System.IO.File.ReadAllLines(MAC_file) : new String[0];
                     if (Saved_MAC.Length == 0 || string.IsNullOrEmpty(Saved_MAC[0])) { return; }
 
-                    byte[] MSIP = new byte[4];
-                    byte[] MEIP = new byte[4];
-                    MSIP = IPAddress_Connect.GetAddressBytes();
-                    MEIP = IPAddress_Connect.GetAddressBytes();
+                    byte[] MSIP = IPAddress_Connect.GetAddressBytes();
+                    byte[] MEIP = IPAddress_Connect.GetAddressBytes();
                     // Scans the /24 of the typed address, last octet 1 through 255.
                     MSIP[3] = 1;
                     MEIP[3] = 255;
@@ -356,10 +346,9 @@ namespace VW1404C
                         S_IP[ii].Start();
                         IP_Range.Start = IP_Range.Start + 10;
                     }
-                    bool thread_complete_flag = false;
                     // Polls the threads while pumping messages so the window keeps responding
                     // during the scan.
-                    while (!thread_complete_flag)
+                    while (true)
                     {
                         int Alive_thread_num = 0;
                         for (int ii = 0; ii < total_thread; ii++)
