@@ -173,10 +173,10 @@ namespace VW1404C
         {
             IPAddress IP = IPAddress.Parse(IPAddr);
 
-            /// The IPAddress is a 32-bit value
+            // The IPAddress is a 32-bit value
             int ipAddr = (int)IP.Address;
             long macAddr = 0;
-            /// The length of MAC Address
+            // The length of MAC Address
             int macAddrLen = 6;
             // SendARP returns 0 on success; any other value resets the result to zero below.
             int resp = SendARP(ipAddr, 0, ref macAddr, ref macAddrLen);            
@@ -270,7 +270,7 @@ namespace VW1404C
                     // Only a full reply replaces the saved MAC.
                     if (size == 21)
                     {
-                        StreamWriter sw2 = new StreamWriter("Mac_address.txt");
+                        StreamWriter sw2 = new StreamWriter(MAC_file);
                         using (sw2)
                         {
                             foreach (byte data in MAC_Address)
@@ -284,7 +284,7 @@ namespace VW1404C
                                     ss = string.Format("{0:00}", d);
                                 }
                                 else
-                                ss = string.Format("{0:X2}", d);
+                                    ss = string.Format("{0:X2}", d);
                                 sw2.Write(ss);
                             }
                         }
